@@ -1,0 +1,259 @@
+namespace AccrualAccountingReport
+{
+    using Microsoft.Reporting.WinForms;
+    using System;
+    using System.Configuration;
+    using System.Data;
+    using System.IO;
+    using System.Net;
+    using System.Net.Mail;
+
+    public class EmailReport
+    {
+        private const string intranet_constr = "server=172.16.100.162;database=gwbnbi;uid=sa;pwd=<password>";
+        private const string internet_constr = "server=203.0.113.10;database=gwbnbi;uid=sa;pwd=<password>";
+        private DBTools zongbuBi;
+        private string company;
+
+        /// <summary>
+        /// Makes up to three attempts at the whole run, waiting 600000 ms (10 minutes) after each
+        /// failure. Because each attempt starts from scratch, a failure after the e-mail is sent
+        /// can lead to the mail being sent again.
+        /// </summary>
+        public void Run()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                try
+                {
+                    this._Run();
+                    return;
+                }
+                catch (Exception exception)
+                {
+                    Console.WriteLine(exception.ToString());
+                    System.Threading.Thread.Sleep(600000);
+                }
+            }
+        }
+
+        private void _Run()
+        {
+            bool flag = false;
+            Console.WriteLine("");
+            Console.WriteLine("启动报表汇报程序:" + DateTime.Now.ToString());
+            this.company = ConfigurationSettings.AppSettings["Company"];
+            string str = ConfigurationSettings.AppSettings["TO"];
+            string[] tos = str.Split(new char[] { ';' });
+            str = ConfigurationSettings.AppSettings["CC"];
+            string[] ccs = str.Split(new char[] { ';' });
+            // Reports cover yesterday's month. For example, a run on 3 May gives time = 2 May,
+            // time2 = 1 May and time3 = 1 June. time4 caps the end of the range at now, so data is
+            // read up to the moment of the run. A run on 1 June covers all of May, because time4 =
+            // time3.
+            DateTime time = DateTime.Now.AddDays(-1.0);
+            DateTime time2 = new DateTime(time.Year, time.Month, 1);
+            DateTime time3 = time2.AddMonths(1);
+            DateTime time4 = (DateTime.Now > time3) ? time3 : DateTime.Now;
+            string shequ = "社区事业部";
+            string shangye = "商业事业部";
+            string shequFileName = string.Format("本月社区事业部发展报表_{0}.{1}.{2}.xls", time.Year, time.Month, time.Day);
+            string shangyeFileName = string.Format("本月商业事业部发展报表_{0}.{1}.{2}.xls", time.Year, time.Month, time.Day);
+            string sumFileName = string.Format("本月收入综合报表_{0}.{1}.{2}.xls", time.Year, time.Month, time.Day);
+            string title = string.Format(this.company + "{0}年{1}月{2}日 系统日报", time.Year, time.Month, time.Day);
+            // Old files of the same name are deleted up front; CreateReport overwrites with
+            // FileMode.Create anyway.
+            if (File.Exists(shequFileName))
+            {
+                File.Delete(shequFileName);
+            }
+            if (File.Exists(shangyeFileName))
+            {
+                File.Delete(shangyeFileName);
+            }
+            Console.WriteLine("正在抽取客户信息...");
+            // Customers must load before the income and log data, because BossLog.UserId looks
+            // each customer up at load time to get its Division.
+            CustomerFactory.Init();
+            Customer[] shequCustomers = CustomerFactory.GetData(shequ);
+            Customer[] shangyeCustomers = CustomerFactory.GetData(shangye);
+            Console.WriteLine("正在抽取帐务信息...");
+            AccrualIncomeFactory.Init(time2, time4);
+            // Income details are filtered by the month of time2, so rows outside the report month
+            // are dropped even if the range were wider.
+            AccrualIncomeDetail[] incomeDetails = AccrualIncomeFactory.GetData(string.Empty, time2.Month);
+            AccrualIncomeDetail[] shequDetails = AccrualIncomeFactory.GetData(shequ, time2.Month);
+            AccrualIncomeDetail[] shangyeDetails = AccrualIncomeFactory.GetData(shangye, time2.Month);
+            Console.WriteLine("正在抽取BossLog信息...");
+            BossLogFactory.Init(time2, time4);
+            BossLog[] shequBossLogs = BossLogFactory.GetData(shequ);
+            BossLog[] shangyeBossLogs = BossLogFactory.GetData(shangye);
+            ReportDataSource[] sourceShequ = new ReportDataSource[] { new ReportDataSource("AccrualAccountingReport_BossLog", shequBossLogs), new ReportDataSource("AccrualAccountingReport_Customer", shequCustomers), new ReportDataSource("AccrualAccountingReport_AccrualIncomeDetail", shequDetails) };
+            ReportDataSource[] sourceShangye = new ReportDataSource[] { new ReportDataSource("AccrualAccountingReport_BossLog", shangyeBossLogs), new ReportDataSource("AccrualAccountingReport_Customer", shangyeCustomers), new ReportDataSource("AccrualAccountingReport_AccrualIncomeDetail", shangyeDetails) };
+            ReportDataSource[] sourceSum = new ReportDataSource[] { new ReportDataSource("AccrualIncomeDetail", incomeDetails) };
+            Console.WriteLine("正在生成收入报表...");
+            // The two division reports share one RDLC and differ only in their data; the data
+            // source names must match the dataset names inside the embedded report.
+            this.CreateReport("Excel", sumFileName, "AccrualAccountingReport.RDLC.EmailReport_sum.rdlc", sourceSum);
+            Console.WriteLine("正在生成社区报表...");
+            this.CreateReport("Excel", shequFileName, "AccrualAccountingReport.RDLC.BossLog.rdlc", sourceShequ);
+            Console.WriteLine("正在生成商业报表...");
+            this.CreateReport("Excel", shangyeFileName, "AccrualAccountingReport.RDLC.BossLog.rdlc", sourceShangye);
+            Console.WriteLine("正在发送报表...");
+            // A mail failure does not stop the head-office upload; it only marks the run as having
+            // errors.
+            if (!this.Email(tos, ccs, title, string.Empty, new string[] { sumFileName, shequFileName, shangyeFileName }))
+            {
+                Console.WriteLine("发送邮件失败!");
+                flag = true;
+            }
+            Console.WriteLine("正在汇报总部...");
+            // The KPIs are for yesterday's month and day. Income and log rows are matched by month
+            // only, not by year, which works because the loaded range covers a single month.
+            KPIFactory shequKPIFactory = new KPIFactory(shequBossLogs, shequDetails, shequCustomers, time.Month, time.Day);
+            KPIFactory shangyeKPIFactory = new KPIFactory(shangyeBossLogs, shangyeDetails, shangyeCustomers, time.Month, time.Day);
+            if (!this.LinkDb())
+            {
+                Console.WriteLine("总部BI连接出错");
+                // If no database link is made, the figures are printed so they can be entered by
+                // hand.
+                Console.WriteLine(shequKPIFactory.ToString());
+                Console.WriteLine(shangyeKPIFactory.ToString());
+                flag = true;
+            }
+            else
+            {
+                this.InsertDayReport(shequ, shequKPIFactory.DayNewUserNumber, shequKPIFactory.LossUserNumber, shequKPIFactory.ComebackUserNumber, shequKPIFactory.ChuZhuangFee, shequKPIFactory.OtherFee, shequKPIFactory.UseFee, shequKPIFactory.RMB, shequKPIFactory.OnlineCustomerNumber, shequKPIFactory.OfflineCustomerNumber, shequKPIFactory.RemainRmb);
+                this.InsertDayReport(shangye, shangyeKPIFactory.DayNewUserNumber, shangyeKPIFactory.LossUserNumber, shangyeKPIFactory.ComebackUserNumber, shangyeKPIFactory.ChuZhuangFee, shangyeKPIFactory.OtherFee, shangyeKPIFactory.UseFee, shangyeKPIFactory.RMB, shangyeKPIFactory.OnlineCustomerNumber, shangyeKPIFactory.OfflineCustomerNumber, shangyeKPIFactory.RemainRmb);
+                this.zongbuBi.Dispose();
+            }
+            Console.WriteLine(flag ? "报表汇报程序结束,其中有错误，请核实！" : "报表汇报程序正常结束");
+        }
+
+        /// <summary>
+        /// Alternates between two connection strings, starting with the second, for up to 20 tries.
+        /// It sleeps 60000 ms (one minute) only after a failed intranet try, so each pair of
+        /// attempts costs about one minute, roughly 10 minutes in total.
+        /// </summary>
+        private bool LinkDb()
+        {
+            bool flag = false;
+            for (int i = 0; i < 20; i++)
+            {
+                string conStr = flag ? intranet_constr : internet_constr;
+                flag = !flag;
+                try
+                {
+                    this.zongbuBi = new DBTools(conStr);
+                    this.zongbuBi.CheckLink();
+                    return true;
+                }
+                catch (Exception exception)
+                {
+                    Console.WriteLine(exception.ToString());
+                    if (!flag)
+                    {
+                        System.Threading.Thread.Sleep(0xea60);
+                    }
+                }
+            }
+            return false;
+        }
+
+        private static string EscapeSql(string value)
+        {
+            // Doubles single quotes so text values can sit inside quoted SQL literals.
+            return value == null ? null : value.Replace("'", "''");
+        }
+
+        private void InsertDayReport(string id, int newUserNumber, int lossUserNumber, int backUserNumber, decimal chuZhuangFee, decimal otherFee, decimal useFee, decimal rmb, int onlineNumber, int offlineNumber, decimal remainRmb)
+        {
+            DateTime time = DateTime.Now.AddDays(-1.0);
+            string time2 = time.Year + "-" + time.Month + "-" + time.Day;
+            // TimeKey counts days from 1 Jan 2000, the same epoch as CustomerFactory.Point's
+            // default. For example, 2 Jan 2000 gives 1. The cast truncates the time-of-day
+            // fraction.
+            int num = (int)(time - new DateTime(2000, 1, 1)).TotalDays;
+            // Decimal values are formatted with the current culture; a culture that uses a comma
+            // as the decimal separator would break the SQL. The argument order differs from the
+            // parameter order (useFee goes into ShiYongIncome, rmb into AccrualShiYongIncome).
+            string sqlCmd = string.Format("Insert into FactDayReport (Company,BusinessDivision,NewUserNum,LossUserNum,BackUserNum,ShiYongIncome,ChuZhuangIncome,OtherIncome,AccrualShiYongIncome,OnlineUserNum,OfflineUserNum,RemainRmb,Time,TimeKey) Values( '{0}','{1}',{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},'{12}',{13})", new object[] { EscapeSql(this.company), EscapeSql(id), newUserNumber, lossUserNumber, backUserNumber, useFee, chuZhuangFee, otherFee, rmb, onlineNumber, offlineNumber, remainRmb, time2, num });
+            this.zongbuBi.DoCmd(sqlCmd);
+        }
+
+        public void CreateReport(string format, string filename, string reportName, ReportDataSource[] dataSource)
+        {
+            Warning[] warnings;
+            string[] strArray;
+            string str;
+            string str2;
+            string str3;
+            ReportViewer viewer = new ReportViewer();
+            viewer.LocalReport.ReportEmbeddedResource = reportName;
+            viewer.LocalReport.DataSources.Clear();
+            foreach (ReportDataSource source in dataSource)
+            {
+                viewer.LocalReport.DataSources.Add(source);
+            }
+            // Render returns the whole file in memory; the mime type, encoding, extension, stream
+            // and warning outputs are ignored.
+            byte[] bytes = ((Report)viewer.LocalReport).Render(format, null, out str, out str2, out str3, out strArray, out warnings);
+            using (FileStream stream = new FileStream(filename, FileMode.Create))
+            {
+                stream.Write(bytes, 0, bytes.Length);
+            }
+        }
+
+        private bool Email(string[] tos, string[] cc, string subject, string body, string[] filenames)
+        {
+            string host = "mail.example";
+            string userName = "reports@mail.example";
+            string password = "<password>";
+            
+            MailMessage message = new MailMessage
+            {
+                From = new MailAddress(userName)
+            };
+            foreach (string str5 in tos)
+            {
+                // An empty entry, such as one from a trailing ';' in the setting, makes
+                // MailAddressCollection.Add throw.
+                message.To.Add(str5);
+            }
+            // The sending account is always copied on the mail.
+            message.CC.Add(userName);
+            foreach (string str6 in cc)
+            {
+                message.CC.Add(str6);
+            }
+           
+            message.Subject = subject;
+            message.Body = body;
+            foreach (string str7 in filenames)
+            {
+                message.Attachments.Add(new Attachment(str7));
+            }
+            SmtpClient client = new SmtpClient(host)
+            {
+                DeliveryMethod = SmtpDeliveryMethod.Network,
+                Credentials = new NetworkCredential(userName, password)
+            };
+            // Makes up to ten send attempts, one minute apart, and reuses the same message each
+            // time.
+            for (int i = 0; i < 10; i++)
+            {
+                try
+                {
+                    client.Send(message);
+                    return true;
+                }
+                catch (Exception exception)
+                {
+                    Console.WriteLine(exception.ToString());
+                    System.Threading.Thread.Sleep(0xea60);
+                }
+            }
+            return false;
+        }
+    }
+}
