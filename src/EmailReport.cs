@@ -10,8 +10,8 @@ namespace AccrualAccountingReport
 
     public class EmailReport
     {
-        private const string intranet_constr = "server=172.16.100.162;database=gwbnbi;uid=sa;pwd=<password>";
-        private const string internet_constr = "server=203.0.113.10;database=gwbnbi;uid=sa;pwd=<password>";
+        private static readonly string intranet_constr = ConfigurationSettings.AppSettings["intranet_constr"];
+        private static readonly string internet_constr = ConfigurationSettings.AppSettings["internet_constr"];
         private DBTools zongbuBi;
         private string company;
 

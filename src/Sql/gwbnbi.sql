@@ -1,0 +1,2 @@
+-- The head office's BI database gwbnbi (SQL Server in the original), as InsertDayReport writes it.
+CREATE TABLE IF NOT EXISTS FactDayReport (Company text, BusinessDivision text, NewUserNum int, LossUserNum int, BackUserNum int, ShiYongIncome numeric, ChuZhuangIncome numeric, OtherIncome numeric, AccrualShiYongIncome numeric, OnlineUserNum int, OfflineUserNum int, RemainRmb numeric, Time timestamp, TimeKey int);
