@@ -38,7 +38,7 @@ fi
 
 export MONO_IOMAP=all
 case "${1:-}" in
-  test) dotnet test tests ;;
+  test) dotnet test tests --blame-hang-timeout 5min ;;
   start)
     dotnet build -v q src
     mkdir -p out && cd out && xvfb-run -a mono "$root/src/bin/Debug/net48/AccrualAccountingReport.exe" ;;

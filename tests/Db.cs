@@ -88,5 +88,16 @@ namespace AccrualAccountingReport.Tests
             Log("SY01", "回流", day);
             Log("SY01", "新增", First.AddHours(8.0));
         }
+
+        /// <summary>
+        /// Seeds, then loads the factories for yesterday's month, in the order of EmailReport's run.
+        /// </summary>
+        public static void SeedAndLoad()
+        {
+            Seed();
+            CustomerFactory.Init();
+            AccrualIncomeFactory.Init(First, First.AddMonths(1));
+            BossLogFactory.Init(First, First.AddMonths(1));
+        }
     }
 }

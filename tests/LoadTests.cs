@@ -15,10 +15,7 @@ namespace AccrualAccountingReport.Tests
         [Fact]
         public void FactoriesSplitEachSourceByDivision()
         {
-            Db.Seed();
-            CustomerFactory.Init();
-            AccrualIncomeFactory.Init(Db.First, Db.First.AddMonths(1));
-            BossLogFactory.Init(Db.First, Db.First.AddMonths(1));
+            Db.SeedAndLoad();
             Assert.Equal("sq01,sq02", Rows(CustomerFactory.GetData(Db.Shequ), c => c.CustomerId));
             Assert.Equal("sy01", Rows(CustomerFactory.GetData(Db.Shangye), c => c.CustomerId));
             Assert.Equal("sq01 使用费 100.00,sq01 使用费 70,sq01 初装费 30", Rows(AccrualIncomeFactory.GetData(Db.Shequ, Db.First.Month), d => d.CustomerId + " " + d.IncomeType + " " + d.Income));

@@ -9,10 +9,7 @@ namespace AccrualAccountingReport.Tests
         [Fact]
         public void CreateReportWritesEachTableWithItsRows()
         {
-            Db.Seed();
-            CustomerFactory.Init();
-            AccrualIncomeFactory.Init(Db.First, Db.First.AddMonths(1));
-            BossLogFactory.Init(Db.First, Db.First.AddMonths(1));
+            Db.SeedAndLoad();
             string sum = Path.GetTempFileName();
             string shequ = Path.GetTempFileName();
             new EmailReport().CreateReport("Excel", sum, "AccrualAccountingReport.RDLC.EmailReport_sum.rdlc", new[] { new ReportDataSource("AccrualIncomeDetail", AccrualIncomeFactory.GetData(string.Empty, Db.First.Month)) });
