@@ -4,7 +4,6 @@ namespace AccrualAccountingReport
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using System.Windows.Forms;
 
     /// <summary>
     /// Static cache of income rows for one date range. Init replaces it; GetData reads it.
@@ -84,10 +83,10 @@ namespace AccrualAccountingReport
                     detailList.Add(item);
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                // A failure is shown and swallowed, so the list may be partly filled.
-                MessageBox.Show(exception.ToString());
+                // A failure is rethrown, so no report is built from a partly filled list.
+                throw;
             }
         }
     }

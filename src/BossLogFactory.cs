@@ -4,7 +4,6 @@ namespace AccrualAccountingReport
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using System.Windows.Forms;
 
     /// <summary>
     /// Static cache of service-change logs for one date range.
@@ -66,10 +65,10 @@ namespace AccrualAccountingReport
                     detailList.Add(item);
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                // Errors are shown and swallowed, leaving a partial list.
-                MessageBox.Show(exception.ToString());
+                // Errors are rethrown rather than leaving a partial list.
+                throw;
             }
         }
     }

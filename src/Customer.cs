@@ -506,12 +506,12 @@ namespace AccrualAccountingReport
         {
             get
             {
-                // Remainder after 24 months: only when money still exceeds 25 months of adjusted
+                // Remainder after 24 months: only when money still exceeds 24 months of adjusted
                 // fee, rmb minus 24 monthly shares, rounded to 2 places; otherwise 0. Example: rmb
                 // 3000, money 3000, fee 100, adjust 1 gives 3000 - 2400 = 600.00. This uses the
                 // unrounded monthly share, so it may differ by cents from rmb minus the sum of
                 // M1..M24.
-                return Math.Round(money - productMonthFee * priceAdjust * 25 > 0 ? rmb - 24 * (rmb / money * productMonthFee * priceAdjust) : 0, 2);
+                return Math.Round(money - productMonthFee * priceAdjust * 24 > 0 ? rmb - 24 * (rmb / money * productMonthFee * priceAdjust) : 0, 2);
             }
         }
     }

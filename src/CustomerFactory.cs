@@ -4,7 +4,6 @@ namespace AccrualAccountingReport
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using System.Windows.Forms;
 
     /// <summary>
     /// Static cache of customers keyed by lower-cased UserId. Init must run before GetData or Get,
@@ -99,19 +98,18 @@ namespace AccrualAccountingReport
                     customer.EffectiveState = row["effectiveStateType"] as string;
                     customer.LifeCycle = row["PaymentState"] as string;
                     customer.Division = row["Division"] as string;
-                    // Add throws on a duplicate UserId; the catch below then ends loading with the
-                    // rows added so far.
+                    // Add throws on a duplicate UserId, which fails the load.
                     dictCustomer.Add(customer.CustomerId, customer);
                 }
                 // Point is updated only after every row loads, so it records the time of the last
                 // complete load.
                 point = DateTime.Now;
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                // Errors are shown, not rethrown, so the caller continues with whatever the cache
-                // holds.
-                MessageBox.Show(exception.ToString());
+                // Errors are rethrown, so Run prints them and retries the whole run instead of
+                // reporting from a partial cache.
+                throw;
             }
         }
     }

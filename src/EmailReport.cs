@@ -44,9 +44,9 @@ namespace AccrualAccountingReport
             Console.WriteLine("启动报表汇报程序:" + DateTime.Now.ToString());
             this.company = ConfigurationSettings.AppSettings["Company"];
             string str = ConfigurationSettings.AppSettings["TO"];
-            string[] tos = str.Split(new char[] { ';' });
+            string[] tos = str.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             str = ConfigurationSettings.AppSettings["CC"];
-            string[] ccs = str.Split(new char[] { ';' });
+            string[] ccs = str.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             // Reports cover yesterday's month. For example, a run on 3 May gives time = 2 May,
             // time2 = 1 May and time3 = 1 June. time4 caps the end of the range at now, so data is
             // read up to the moment of the run. A run on 1 June covers all of May, because time4 =
@@ -123,9 +123,15 @@ namespace AccrualAccountingReport
             }
             else
             {
-                this.InsertDayReport(shequ, shequKPIFactory.DayNewUserNumber, shequKPIFactory.LossUserNumber, shequKPIFactory.ComebackUserNumber, shequKPIFactory.ChuZhuangFee, shequKPIFactory.OtherFee, shequKPIFactory.UseFee, shequKPIFactory.RMB, shequKPIFactory.OnlineCustomerNumber, shequKPIFactory.OfflineCustomerNumber, shequKPIFactory.RemainRmb);
-                this.InsertDayReport(shangye, shangyeKPIFactory.DayNewUserNumber, shangyeKPIFactory.LossUserNumber, shangyeKPIFactory.ComebackUserNumber, shangyeKPIFactory.ChuZhuangFee, shangyeKPIFactory.OtherFee, shangyeKPIFactory.UseFee, shangyeKPIFactory.RMB, shangyeKPIFactory.OnlineCustomerNumber, shangyeKPIFactory.OfflineCustomerNumber, shangyeKPIFactory.RemainRmb);
-                this.zongbuBi.Dispose();
+                try
+                {
+                    this.InsertDayReport(shequ, shequKPIFactory.DayNewUserNumber, shequKPIFactory.LossUserNumber, shequKPIFactory.ComebackUserNumber, shequKPIFactory.ChuZhuangFee, shequKPIFactory.OtherFee, shequKPIFactory.UseFee, shequKPIFactory.RMB, shequKPIFactory.OnlineCustomerNumber, shequKPIFactory.OfflineCustomerNumber, shequKPIFactory.RemainRmb);
+                    this.InsertDayReport(shangye, shangyeKPIFactory.DayNewUserNumber, shangyeKPIFactory.LossUserNumber, shangyeKPIFactory.ComebackUserNumber, shangyeKPIFactory.ChuZhuangFee, shangyeKPIFactory.OtherFee, shangyeKPIFactory.UseFee, shangyeKPIFactory.RMB, shangyeKPIFactory.OnlineCustomerNumber, shangyeKPIFactory.OfflineCustomerNumber, shangyeKPIFactory.RemainRmb);
+                }
+                finally
+                {
+                    this.zongbuBi.Dispose();
+                }
             }
             Console.WriteLine(flag ? "报表汇报程序结束,其中有错误，请核实！" : "报表汇报程序正常结束");
         }
@@ -208,7 +214,7 @@ namespace AccrualAccountingReport
         {
             string host = "mail.example";
             string userName = "reports@mail.example";
-            string password = "<password>";
+            string password = ConfigurationSettings.AppSettings["MailPassword"];
             
             MailMessage message = new MailMessage
             {
@@ -216,8 +222,8 @@ namespace AccrualAccountingReport
             };
             foreach (string str5 in tos)
             {
-                // An empty entry, such as one from a trailing ';' in the setting, makes
-                // MailAddressCollection.Add throw.
+                // _Run drops empty entries, such as one from a trailing ';' or an empty setting,
+                // because MailAddressCollection.Add throws on them.
                 message.To.Add(str5);
             }
             // The sending account is always copied on the mail.
@@ -245,6 +251,7 @@ namespace AccrualAccountingReport
                 try
                 {
                     client.Send(message);
+                    message.Dispose();
                     return true;
                 }
                 catch (Exception exception)
@@ -253,6 +260,7 @@ namespace AccrualAccountingReport
                     System.Threading.Thread.Sleep(0xea60);
                 }
             }
+            message.Dispose();
             return false;
         }
     }

@@ -47,6 +47,15 @@ namespace AccrualAccountingReport.Tests
         }
 
         [Fact]
+        public void AFailedCustomerLoadIsRaised()
+        {
+            Db.Reset();
+            Db.Customer("SQ01", Db.Shequ, "在网", 0M, 0M, 0M);
+            Db.Customer("sq01", Db.Shequ, "在网", 0M, 0M, 0M);
+            Assert.Throws<ArgumentException>(() => CustomerFactory.Init());
+        }
+
+        [Fact]
         public void TodayFiguresCountOnlyYesterday()
         {
             Db.Reset();

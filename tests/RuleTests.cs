@@ -14,7 +14,7 @@ namespace AccrualAccountingReport.Tests
             Assert.Equal(new[] { 150.0, 150.0, 0 }, new[] { customer.M1, customer.M2, customer.M3 });
             Assert.Equal(0, new Customer { Money = 0, Rmb = 100, ProductMonthFee = 100, PriceAdjust = 1 }.M1);
             Assert.Equal(600.00, new Customer { Money = 3000, Rmb = 3000, ProductMonthFee = 100, PriceAdjust = 1 }.Mx);
-            Assert.Equal(0, new Customer { Money = 2500, Rmb = 2500, ProductMonthFee = 100, PriceAdjust = 1 }.Mx);
+            Assert.Equal(0, new Customer { Money = 2400, Rmb = 2400, ProductMonthFee = 100, PriceAdjust = 1 }.Mx);
         }
 
         [Fact]
