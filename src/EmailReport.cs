@@ -39,28 +39,26 @@ namespace AccrualAccountingReport
 
         private void _Run()
         {
-            bool flag = false;
+            bool hasError = false;
             Console.WriteLine("");
             Console.WriteLine("启动报表汇报程序:" + DateTime.Now.ToString());
             this.company = ConfigurationSettings.AppSettings["Company"];
-            string str = ConfigurationSettings.AppSettings["TO"];
-            string[] tos = str.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            str = ConfigurationSettings.AppSettings["CC"];
-            string[] ccs = str.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            // Reports cover yesterday's month. For example, a run on 3 May gives time = 2 May,
-            // time2 = 1 May and time3 = 1 June. time4 caps the end of the range at now, so data is
-            // read up to the moment of the run. A run on 1 June covers all of May, because time4 =
-            // time3.
-            DateTime time = DateTime.Now.AddDays(-1.0);
-            DateTime time2 = new DateTime(time.Year, time.Month, 1);
-            DateTime time3 = time2.AddMonths(1);
-            DateTime time4 = (DateTime.Now > time3) ? time3 : DateTime.Now;
+            string[] tos = ConfigurationSettings.AppSettings["TO"].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] ccs = ConfigurationSettings.AppSettings["CC"].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            // Reports cover yesterday's month. For example, a run on 3 May gives yesterday = 2 May,
+            // monthStart = 1 May and nextMonthStart = 1 June. end caps the range at now, so data is
+            // read up to the moment of the run. A run on 1 June covers all of May, because end =
+            // nextMonthStart.
+            DateTime yesterday = DateTime.Now.AddDays(-1.0);
+            DateTime monthStart = new DateTime(yesterday.Year, yesterday.Month, 1);
+            DateTime nextMonthStart = monthStart.AddMonths(1);
+            DateTime end = (DateTime.Now > nextMonthStart) ? nextMonthStart : DateTime.Now;
             string shequ = "社区事业部";
             string shangye = "商业事业部";
-            string shequFileName = string.Format("本月社区事业部发展报表_{0}.{1}.{2}.xls", time.Year, time.Month, time.Day);
-            string shangyeFileName = string.Format("本月商业事业部发展报表_{0}.{1}.{2}.xls", time.Year, time.Month, time.Day);
-            string sumFileName = string.Format("本月收入综合报表_{0}.{1}.{2}.xls", time.Year, time.Month, time.Day);
-            string title = string.Format(this.company + "{0}年{1}月{2}日 系统日报", time.Year, time.Month, time.Day);
+            string shequFileName = string.Format("本月社区事业部发展报表_{0}.{1}.{2}.xls", yesterday.Year, yesterday.Month, yesterday.Day);
+            string shangyeFileName = string.Format("本月商业事业部发展报表_{0}.{1}.{2}.xls", yesterday.Year, yesterday.Month, yesterday.Day);
+            string sumFileName = string.Format("本月收入综合报表_{0}.{1}.{2}.xls", yesterday.Year, yesterday.Month, yesterday.Day);
+            string title = string.Format(this.company + "{0}年{1}月{2}日 系统日报", yesterday.Year, yesterday.Month, yesterday.Day);
             // Old files of the same name are deleted up front; CreateReport overwrites with
             // FileMode.Create anyway.
             if (File.Exists(shequFileName))
@@ -78,14 +76,14 @@ namespace AccrualAccountingReport
             Customer[] shequCustomers = CustomerFactory.GetData(shequ);
             Customer[] shangyeCustomers = CustomerFactory.GetData(shangye);
             Console.WriteLine("正在抽取帐务信息...");
-            AccrualIncomeFactory.Init(time2, time4);
-            // Income details are filtered by the month of time2, so rows outside the report month
-            // are dropped even if the range were wider.
-            AccrualIncomeDetail[] incomeDetails = AccrualIncomeFactory.GetData(string.Empty, time2.Month);
-            AccrualIncomeDetail[] shequDetails = AccrualIncomeFactory.GetData(shequ, time2.Month);
-            AccrualIncomeDetail[] shangyeDetails = AccrualIncomeFactory.GetData(shangye, time2.Month);
+            AccrualIncomeFactory.Init(monthStart, end);
+            // Income details are filtered by the month of monthStart, so rows outside the report
+            // month are dropped even if the range were wider.
+            AccrualIncomeDetail[] incomeDetails = AccrualIncomeFactory.GetData(string.Empty, monthStart.Month);
+            AccrualIncomeDetail[] shequDetails = AccrualIncomeFactory.GetData(shequ, monthStart.Month);
+            AccrualIncomeDetail[] shangyeDetails = AccrualIncomeFactory.GetData(shangye, monthStart.Month);
             Console.WriteLine("正在抽取BossLog信息...");
-            BossLogFactory.Init(time2, time4);
+            BossLogFactory.Init(monthStart, end);
             BossLog[] shequBossLogs = BossLogFactory.GetData(shequ);
             BossLog[] shangyeBossLogs = BossLogFactory.GetData(shangye);
             ReportDataSource[] sourceShequ = new ReportDataSource[] { new ReportDataSource("AccrualAccountingReport_BossLog", shequBossLogs), new ReportDataSource("AccrualAccountingReport_Customer", shequCustomers), new ReportDataSource("AccrualAccountingReport_AccrualIncomeDetail", shequDetails) };
@@ -105,13 +103,13 @@ namespace AccrualAccountingReport
             if (!this.Email(tos, ccs, title, string.Empty, new string[] { sumFileName, shequFileName, shangyeFileName }))
             {
                 Console.WriteLine("发送邮件失败!");
-                flag = true;
+                hasError = true;
             }
             Console.WriteLine("正在汇报总部...");
             // The KPIs are for yesterday's month and day. Income and log rows are matched by month
             // only, not by year, which works because the loaded range covers a single month.
-            KPIFactory shequKPIFactory = new KPIFactory(shequBossLogs, shequDetails, shequCustomers, time.Month, time.Day);
-            KPIFactory shangyeKPIFactory = new KPIFactory(shangyeBossLogs, shangyeDetails, shangyeCustomers, time.Month, time.Day);
+            KPIFactory shequKPIFactory = new KPIFactory(shequBossLogs, shequDetails, shequCustomers, yesterday.Month, yesterday.Day);
+            KPIFactory shangyeKPIFactory = new KPIFactory(shangyeBossLogs, shangyeDetails, shangyeCustomers, yesterday.Month, yesterday.Day);
             if (!this.LinkDb())
             {
                 Console.WriteLine("总部BI连接出错");
@@ -119,7 +117,7 @@ namespace AccrualAccountingReport
                 // hand.
                 Console.WriteLine(shequKPIFactory.ToString());
                 Console.WriteLine(shangyeKPIFactory.ToString());
-                flag = true;
+                hasError = true;
             }
             else
             {
@@ -133,7 +131,7 @@ namespace AccrualAccountingReport
                     this.zongbuBi.Dispose();
                 }
             }
-            Console.WriteLine(flag ? "报表汇报程序结束,其中有错误，请核实！" : "报表汇报程序正常结束");
+            Console.WriteLine(hasError ? "报表汇报程序结束,其中有错误，请核实！" : "报表汇报程序正常结束");
         }
 
         /// <summary>
@@ -143,11 +141,11 @@ namespace AccrualAccountingReport
         /// </summary>
         private bool LinkDb()
         {
-            bool flag = false;
+            bool useIntranet = false;
             for (int i = 0; i < 20; i++)
             {
-                string conStr = flag ? intranet_constr : internet_constr;
-                flag = !flag;
+                string conStr = useIntranet ? intranet_constr : internet_constr;
+                useIntranet = !useIntranet;
                 try
                 {
                     this.zongbuBi = new DBTools(conStr);
@@ -157,9 +155,9 @@ namespace AccrualAccountingReport
                 catch (Exception exception)
                 {
                     Console.WriteLine(exception.ToString());
-                    if (!flag)
+                    if (!useIntranet)
                     {
-                        System.Threading.Thread.Sleep(0xea60);
+                        System.Threading.Thread.Sleep(60000);
                     }
                 }
             }
@@ -172,28 +170,28 @@ namespace AccrualAccountingReport
             return value == null ? null : value.Replace("'", "''");
         }
 
-        private void InsertDayReport(string id, int newUserNumber, int lossUserNumber, int backUserNumber, decimal chuZhuangFee, decimal otherFee, decimal useFee, decimal rmb, int onlineNumber, int offlineNumber, decimal remainRmb)
+        private void InsertDayReport(string division, int newUserNumber, int lossUserNumber, int backUserNumber, decimal chuZhuangFee, decimal otherFee, decimal useFee, decimal rmb, int onlineNumber, int offlineNumber, decimal remainRmb)
         {
-            DateTime time = DateTime.Now.AddDays(-1.0);
-            string time2 = time.Year + "-" + time.Month + "-" + time.Day;
+            DateTime yesterday = DateTime.Now.AddDays(-1.0);
+            string date = yesterday.Year + "-" + yesterday.Month + "-" + yesterday.Day;
             // TimeKey counts days from 1 Jan 2000, the same epoch as CustomerFactory.Point's
             // default. For example, 2 Jan 2000 gives 1. The cast truncates the time-of-day
             // fraction.
-            int num = (int)(time - new DateTime(2000, 1, 1)).TotalDays;
+            int timeKey = (int)(yesterday - new DateTime(2000, 1, 1)).TotalDays;
             // Decimal values are formatted with the current culture; a culture that uses a comma
             // as the decimal separator would break the SQL. The argument order differs from the
             // parameter order (useFee goes into ShiYongIncome, rmb into AccrualShiYongIncome).
-            string sqlCmd = string.Format("Insert into FactDayReport (Company,BusinessDivision,NewUserNum,LossUserNum,BackUserNum,ShiYongIncome,ChuZhuangIncome,OtherIncome,AccrualShiYongIncome,OnlineUserNum,OfflineUserNum,RemainRmb,Time,TimeKey) Values( '{0}','{1}',{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},'{12}',{13})", new object[] { EscapeSql(this.company), EscapeSql(id), newUserNumber, lossUserNumber, backUserNumber, useFee, chuZhuangFee, otherFee, rmb, onlineNumber, offlineNumber, remainRmb, time2, num });
+            string sqlCmd = string.Format("Insert into FactDayReport (Company,BusinessDivision,NewUserNum,LossUserNum,BackUserNum,ShiYongIncome,ChuZhuangIncome,OtherIncome,AccrualShiYongIncome,OnlineUserNum,OfflineUserNum,RemainRmb,Time,TimeKey) Values( '{0}','{1}',{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},'{12}',{13})", EscapeSql(this.company), EscapeSql(division), newUserNumber, lossUserNumber, backUserNumber, useFee, chuZhuangFee, otherFee, rmb, onlineNumber, offlineNumber, remainRmb, date, timeKey);
             this.zongbuBi.DoCmd(sqlCmd);
         }
 
         public void CreateReport(string format, string filename, string reportName, ReportDataSource[] dataSource)
         {
             Warning[] warnings;
-            string[] strArray;
-            string str;
-            string str2;
-            string str3;
+            string[] streams;
+            string mimeType;
+            string encoding;
+            string fileNameExtension;
             ReportViewer viewer = new ReportViewer();
             viewer.LocalReport.ReportEmbeddedResource = reportName;
             viewer.LocalReport.DataSources.Clear();
@@ -203,7 +201,7 @@ namespace AccrualAccountingReport
             }
             // Render returns the whole file in memory; the mime type, encoding, extension, stream
             // and warning outputs are ignored.
-            byte[] bytes = ((Report)viewer.LocalReport).Render(format, null, out str, out str2, out str3, out strArray, out warnings);
+            byte[] bytes = viewer.LocalReport.Render(format, null, out mimeType, out encoding, out fileNameExtension, out streams, out warnings);
             using (FileStream stream = new FileStream(filename, FileMode.Create))
             {
                 stream.Write(bytes, 0, bytes.Length);
@@ -220,24 +218,24 @@ namespace AccrualAccountingReport
             {
                 From = new MailAddress(userName)
             };
-            foreach (string str5 in tos)
+            foreach (string to in tos)
             {
                 // _Run drops empty entries, such as one from a trailing ';' or an empty setting,
                 // because MailAddressCollection.Add throws on them.
-                message.To.Add(str5);
+                message.To.Add(to);
             }
             // The sending account is always copied on the mail.
             message.CC.Add(userName);
-            foreach (string str6 in cc)
+            foreach (string address in cc)
             {
-                message.CC.Add(str6);
+                message.CC.Add(address);
             }
            
             message.Subject = subject;
             message.Body = body;
-            foreach (string str7 in filenames)
+            foreach (string filename in filenames)
             {
-                message.Attachments.Add(new Attachment(str7));
+                message.Attachments.Add(new Attachment(filename));
             }
             SmtpClient client = new SmtpClient(host)
             {
@@ -257,7 +255,7 @@ namespace AccrualAccountingReport
                 catch (Exception exception)
                 {
                     Console.WriteLine(exception.ToString());
-                    System.Threading.Thread.Sleep(0xea60);
+                    System.Threading.Thread.Sleep(60000);
                 }
             }
             message.Dispose();
