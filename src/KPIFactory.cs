@@ -25,31 +25,31 @@ namespace AccrualAccountingReport
 
         public override string ToString()
         {
-            return (this.DayNewUserNumber + " " + this.LossUserNumber + " " + this.ComebackUserNumber + " " + this.UseFee + " " + this.ChuZhuangFee + " " + this.OtherFee + " " + this.RMB + " " + this.RemainRmb + " " + this.OnlineCustomerNumber + " " + this.OfflineCustomerNumber);
+            return this.DayNewUserNumber + " " + this.LossUserNumber + " " + this.ComebackUserNumber + " " + this.UseFee + " " + this.ChuZhuangFee + " " + this.OtherFee + " " + this.RMB + " " + this.RemainRmb + " " + this.OnlineCustomerNumber + " " + this.OfflineCustomerNumber;
         }
 
         /// <summary>
         /// Counts customers by EffectiveState over the whole array; this is a snapshot at load
         /// time, not tied to the day.
         /// </summary>
-        private int GetCustomer(string effectState)
+        private int GetCustomerNumber(string effectState)
         {
-            int num = 0;
+            int count = 0;
             foreach (Customer customer in this.customers)
             {
                 if (effectState.Equals(customer.EffectiveState))
                 {
-                    num++;
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
 
         public int OnlineCustomerNumber
         {
             get
             {
-                return this.GetCustomer("在网");
+                return this.GetCustomerNumber("在网");
             }
         }
 
@@ -57,7 +57,7 @@ namespace AccrualAccountingReport
         {
             get
             {
-                return this.GetCustomer("离网");
+                return this.GetCustomerNumber("离网");
             }
         }
 
@@ -68,12 +68,12 @@ namespace AccrualAccountingReport
         {
             get
             {
-                decimal num = 0M;
+                decimal sum = 0M;
                 foreach (Customer customer in this.customers)
                 {
-                    num += (decimal)customer.Rmb;
+                    sum += (decimal)customer.Rmb;
                 }
-                return num;
+                return sum;
             }
         }
 
@@ -83,7 +83,7 @@ namespace AccrualAccountingReport
         /// </summary>
         private int GetUserNumber(string type)
         {
-            int num = 0;
+            int count = 0;
             foreach (BossLog log in this.bossLogs)
             {
                 if ((log.Month == this.month) && (log.Day == this.day))
@@ -92,10 +92,10 @@ namespace AccrualAccountingReport
                     {
                         continue;
                     }
-                    num++;
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace AccrualAccountingReport
         /// </summary>
         private int GetSumUserNumber(string type)
         {
-            int num = 0;
+            int count = 0;
             foreach (BossLog log in this.bossLogs)
             {
                 if (log.Month == this.month)
@@ -112,10 +112,10 @@ namespace AccrualAccountingReport
                     {
                         continue;
                     }
-                    num++;
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
 
         public int DayNewUserNumber
@@ -156,22 +156,22 @@ namespace AccrualAccountingReport
         /// </summary>
         public decimal GetFee(string[] types)
         {
-            decimal num = 0M;
+            decimal sum = 0M;
             foreach (AccrualIncomeDetail detail in this.incomeInfos)
             {
                 if ((detail.Month == this.month) && (detail.Day == this.day))
                 {
-                    foreach (string str in types)
+                    foreach (string type in types)
                     {
-                        if (str.Equals(detail.IncomeType))
+                        if (type.Equals(detail.IncomeType))
                         {
-                            num += detail.Income;
+                            sum += detail.Income;
                             break;
                         }
                     }
                 }
             }
-            return num;
+            return sum;
         }
 
         public decimal UseFee
