@@ -55,13 +55,11 @@ namespace AccrualAccountingReport
                 foreach (DataRow row in dataSet.Tables["xxx"].Rows)
                 {
                     AccrualIncomeDetail item = new AccrualIncomeDetail();
-                    string text = row["CustomerId"] as string;
-                    item.CustomerId = text.ToLower();
+                    item.CustomerId = (row["CustomerId"] as string).ToLower();
                     item.TimePoint = (DateTime) row["RecordTime"];
-                    decimal d = decimal.Parse(row["Money"].ToString());
                     // Amounts are rounded to 2 decimals here, so every later sum adds
                     // already-rounded values.
-                    item.Income = decimal.Round(d, 2);
+                    item.Income = decimal.Round(decimal.Parse(row["Money"].ToString()), 2);
                     item.IncomeType = row["MoneyType"] as string;
                     detailList.Add(item);
                 }
@@ -73,11 +71,9 @@ namespace AccrualAccountingReport
                 foreach (DataRow row in dataSet.Tables["xxx"].Rows)
                 {
                     AccrualIncomeDetail item = new AccrualIncomeDetail();
-                    string text = row["CustomerId"] as string;
-                    item.CustomerId = text.ToLower();
+                    item.CustomerId = (row["CustomerId"] as string).ToLower();
                     item.TimePoint = (DateTime) row["RecordTime"];
-                    decimal d = decimal.Parse(row["Money"].ToString());
-                    item.Income = decimal.Round(d, 2);
+                    item.Income = decimal.Round(decimal.Parse(row["Money"].ToString()), 2);
                     item.IncomeType = row["MoneyType"] as string;
                     item.PeriodKey = row["Xid"] as string;
                     detailList.Add(item);

@@ -172,10 +172,10 @@ namespace AccrualAccountingReport
         {
             get
             {
-                DateTime time = DateTime.Now.AddDays(-1.0);
-                DateTime time2 = new DateTime(time.Year, time.Month, time.Day);
-                DateTime time3 = time2.AddDays(1.0);
-                return ((this.shouLiTime >= time2) && (this.shouLiTime < time3));
+                DateTime yesterday = DateTime.Now.AddDays(-1.0);
+                DateTime dayStart = new DateTime(yesterday.Year, yesterday.Month, yesterday.Day);
+                DateTime dayEnd = dayStart.AddDays(1.0);
+                return (this.shouLiTime >= dayStart) && (this.shouLiTime < dayEnd);
             }
         }
 

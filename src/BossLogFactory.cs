@@ -54,10 +54,9 @@ namespace AccrualAccountingReport
                 foreach (DataRow row in dataSet.Tables["xxx"].Rows)
                 {
                     BossLog item = new BossLog();
-                    string text = row["UserId"] as string;
                     // The id is lower-cased before assigning, because the setter looks the
                     // customer up and the cache keys are lower-case.
-                    item.UserId = text.ToLower();
+                    item.UserId = (row["UserId"] as string).ToLower();
                     item.Acction = row["acction"] as string;
                     item.AcctionType = row["acctiontype"] as string;
                     item.ServiceHall = row["servicehall"] as string;

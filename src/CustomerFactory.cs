@@ -34,7 +34,7 @@ namespace AccrualAccountingReport
         {
             if (string.IsNullOrEmpty(filter))
             {
-                return dictCustomer.Values.ToArray<Customer>();
+                return dictCustomer.Values.ToArray();
             }
             List<Customer> list = new List<Customer>();
             foreach (Customer customer in dictCustomer.Values)
@@ -69,15 +69,14 @@ namespace AccrualAccountingReport
                 // The dictionary is replaced before the query runs, so if loading fails partway
                 // the cache holds only the rows read so far.
                 dictCustomer = new Dictionary<string, Customer>();
-                string sqlCmd = string.Format("select * from V_Customer_User", new object[0]);
+                string sqlCmd = "select * from V_Customer_User";
                 DataSet dataSet = Tools.GetDataSet(sqlCmd, "xxx");
                 foreach (DataRow row in dataSet.Tables["xxx"].Rows)
                 {
                     Customer customer = new Customer();
-                    string text = row["UserId"] as string;
                     // Lower-cased so ids from the income and log views, which are lower-cased too,
                     // match regardless of source casing.
-                    customer.CustomerId = text.ToLower();
+                    customer.CustomerId = (row["UserId"] as string).ToLower();
                     customer.Type = row["U_type"] as string;
                     customer.TypeCriterion = row["Type"] as string;
                     customer.Product = row["ProductName"] as string;
